@@ -66,10 +66,10 @@ namespace priteNo
             {
                 try
                 {
+                    _tcpClient.Client.Shutdown(SocketShutdown.Both);
                     ns.Close();
                     ns.Dispose();
                     _tcpClient.Close();
-                    _tcpClient.Client.Shutdown(SocketShutdown.Both);
                     _tcpClient.Client.Close();
 
                     bl = true;
