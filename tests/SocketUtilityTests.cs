@@ -1,8 +1,10 @@
+using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Soap;
+using System.Threading.Tasks;
 using priteNo;
 using Test;
 using Xunit;
@@ -72,10 +74,11 @@ namespace Tests
             SocketUtility client = new SocketUtility(endpoint);
             Assert.False(client.Connect());
             Assert.True(client.Disconnect());
+            Assert.True(new SocketUtility(endpoint).Disconnect());
         }
 
         [Fact]
-        public void Receive_RefusesTypeFromAnotherAssembly()
+        public void Receive_RefusesTypeFromAnotherAssemblyAndCutMessage()
         {
             SocketUtility server = new SocketUtility(0);
             SocketUtility client;
@@ -86,6 +89,12 @@ namespace Tests
             client.NetStream.Write(System.BitConverter.GetBytes((int)ms.Length), 0, 4);
             client.NetStream.Write(ms.ToArray(), 0, (int)ms.Length);
             Assert.Throws<SerializationException>(() => SocketUtility.Receive(serverStream));
+
+            client.NetStream.Write(System.BitConverter.GetBytes(100), 0, 4);
+            client.NetStream.Write(new byte[10], 0, 10);
+            Assert.True(client.Disconnect());
+            Task<SocketData> cut = Task.Run(() => SocketUtility.Receive(serverStream));
+            Assert.IsType<EndOfStreamException>(Assert.Throws<AggregateException>(() => cut.Wait(5000)).InnerException);
             server.TcpListen.Stop();
         }
     }

@@ -62,7 +62,7 @@ namespace priteNo
         public bool Disconnect()
         {
             bool bl = false;
-            if (_tcpClient.Connected)
+            if (_tcpClient != null && _tcpClient.Connected)
             {
                 try
                 {
@@ -140,6 +140,10 @@ namespace priteNo
                 {
                     bytes = new Byte[1024];
                     j = ns.Read(bytes, 0, Math.Min(byteLength, bytes.Length));
+                    if (j == 0)
+                    {
+                        throw new EndOfStreamException("Connection closed before the whole message arrived.");
+                    }
                     ms.Write(bytes, 0, j);
                     sum += j;
                     byteLength -= j;
