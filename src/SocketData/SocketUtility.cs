@@ -133,7 +133,6 @@ namespace priteNo
             Byte[] bytes = new Byte[4];
             int j = ns.Read(bytes, 0, 4);
             int byteLength = BitConverter.ToInt32(bytes, 0);
-            int sum = 0;
             if (byteLength > 0)
             {
                 while (byteLength > 0)
@@ -145,7 +144,6 @@ namespace priteNo
                         throw new EndOfStreamException("Connection closed before the whole message arrived.");
                     }
                     ms.Write(bytes, 0, j);
-                    sum += j;
                     byteLength -= j;
                 }
                 IFormatter iFormatter = new SoapFormatter();
